@@ -7,6 +7,19 @@ namespace Client.LocalLogics.BattleScene
 {
     public class GameModesManager : UnitySingleton<GameModesManager>
     {
+        /// <summary>
+        /// Indexes into GameModes.
+        /// </summary>
+        public static class GameMode
+        {
+            public const int StartBattle = 0;
+            public const int ConfirmExit = 1;
+            public const int DurakSails = 2;
+            public const int GlorySails_Win = 3;
+            public const int GlorySails_Lose = 4;
+            public const int Levelup = 5;
+        }
+
         public GameObject BackgroundBlur;
         public GameObject VictoryRoot;
         public GameObject DefeatRoot;
