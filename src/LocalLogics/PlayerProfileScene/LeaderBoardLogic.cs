@@ -1,3 +1,4 @@
+using Client.Common;
 using LeopotamGroup.Common;
 using LeopotamGroup.Network;
 using LeopotamGroup.Notifications;
