@@ -110,6 +110,8 @@ namespace Client.LocalLogics.BattleScene {
             PowerupManager.Instance.Init ();
             UpdateVisuals ();
             GameModesManager.Instance.SetMode (GameModesManager.GameMode.StartBattle);
+            // The matching scene locked the UI while the battle loaded.
+            Globals.IsUILocked = false;
             FadeManager.Instance.StartFadeTo (0f, 0.5f, null, null, false);
             // Battle time for analytics is counted from the end of setup, in whole seconds.
             _startTime = Time.realtimeSinceStartup;
