@@ -101,6 +101,45 @@ namespace Tests {
         }
 
         [Fact]
+        public void BuyingEachPartTakesItsPriceAndGrantsIt () {
+            QuickPlayToShop ();
+            Run ("tap ShopClose");
+            WaitFor (() => Find ("Fight") != null && !Globals.IsUILocked);
+            // The server's account gets level 8 and funds for every part.
+            var login = UnitySingleton<PlayerManager>.Instance.Settings.Login;
+            Host.Stop ();
+            var path = System.IO.Path.Combine (DataFolder, "accounts.json");
+            var accounts = LeopotamGroup.Serialization.JsonSerialization.Deserialize<System.Collections.Generic.Dictionary<string, GameServer.Account>> (System.IO.File.ReadAllText (path));
+            foreach (var account in accounts.Values) {
+                if (account.Login == login) {
+                    account.Profile.Exp = 980;
+                    account.Profile.Money = 10000;
+                    account.Profile.Gems = 100;
+                }
+            }
+            System.IO.File.WriteAllText (path, LeopotamGroup.Serialization.JsonSerialization.Serialize (accounts));
+            Host.Start ();
+            WaitFor (() => Find ("Continue") != null);
+            Run ("tap Continue");
+            WaitForPort ();
+            Run ("tap Shop");
+            WaitFor (() => Find ("ShopMenu") != null && !Globals.IsUILocked);
+
+            Run ("tap HullNext");
+            Buy ("HullBuyMoney");
+            Assert.Equal (new[] { 1, 1, 9850 }, new[] { Profile.AllowedHulls, Profile.Ship.HullID, Profile.Money });
+            Run ("tap CannonNext");
+            Buy ("CannonBuyGems");
+            Assert.Equal (new[] { 1, 1, 98 }, new[] { Profile.AllowedCannons, Profile.Ship.CannonID, Profile.Gems });
+            Buy ("MuzzleBuyMoney");
+            Assert.Equal (new[] { 1, 9750 }, new[] { Profile.Ship.MuzzleID, Profile.Money });
+            Buy ("ChamberBuyGems");
+            Assert.Equal (new[] { 1, 97 }, new[] { Profile.Ship.ChamberID, Profile.Gems });
+            Buy ("Powerup0BuyMoney");
+            Assert.Equal (new[] { 1, 9730 }, new[] { Profile.Ship.Powerup, Profile.Money });
+        }
+
+        [Fact]
         public void ShipConfigAfterShopClearsWhatIsNotOwnedAndServerKeepsTheFitted () {
             QuickPlayToShop ();
             // Owned parts fitted: uploaded as they are.
