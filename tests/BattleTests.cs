@@ -16,9 +16,6 @@ namespace Tests {
     public class BattleTests : GameTest {
         const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
-        /// <summary>Game time to wait on the server: it answers in real time (a match after a second), and frames run faster than that.</summary>
-        const float Patient = 90f;
-
         static PlayerManager.GameSession Session { get { return PlayerManager.Instance.Session; } }
 
         static ShipManager Ships { get { return ShipManager.Instance; } }
@@ -27,17 +24,17 @@ namespace Tests {
 
         /// <summary>Waits until the port's intro is over and its status panel shows the profile.</summary>
         void WaitPort () {
-            WaitFor (() => Scene == "PlayerProfile" && Find ("PlayerName") != null && Text ("PlayerName") != "" && !Globals.IsUILocked, Patient);
+            WaitFor (() => Scene == "PlayerProfile" && Find ("PlayerName") != null && Text ("PlayerName") != "" && !Globals.IsUILocked);
         }
 
         /// <summary>Waits until the battle is set up and takes input.</summary>
         void WaitBattle (string scene) {
-            WaitFor (() => Scene == scene && Find ("Fire") != null && AimManager.IsInstanceCreated () && AimManager.Instance.AllowUserInput && !Globals.IsUILocked, Patient);
+            WaitFor (() => Scene == scene && Find ("Fire") != null && AimManager.IsInstanceCreated () && AimManager.Instance.AllowUserInput && !Globals.IsUILocked);
         }
 
         /// <summary>Waits until the main menu offers the saved account.</summary>
         void WaitMenu () {
-            WaitFor (() => Scene == "MainMenu" && Find ("Continue") != null && Find ("QuickPlay") == null, Patient);
+            WaitFor (() => Scene == "MainMenu" && Find ("Continue") != null && Find ("QuickPlay") == null);
         }
 
         /// <summary>A new player's first port visit: quick play.</summary>
@@ -61,7 +58,7 @@ namespace Tests {
         }
 
         void SailToPort () {
-            WaitFor (() => Find ("SailToPort") != null, Patient);
+            WaitFor (() => Find ("SailToPort") != null);
             Run ("tap SailToPort");
             WaitPort ();
         }
@@ -71,9 +68,9 @@ namespace Tests {
             TutorialBattle ();
             LeaveBattle ();
             Run ("tap TutorialShop");
-            WaitFor (() => Find ("ShopClose") != null, Patient);
+            WaitFor (() => Find ("ShopClose") != null);
             Run ("tap ShopClose");
-            WaitFor (() => Find ("Fight") != null && !Globals.IsUILocked, Patient);
+            WaitFor (() => Find ("Fight") != null && !Globals.IsUILocked);
         }
 
         void MatchedBattle () {
@@ -84,7 +81,7 @@ namespace Tests {
         /// <summary>The hit that sinks the enemy (as a projectile's would), then the victory screen.</summary>
         void SinkEnemy () {
             Ships.RaiseOnEnemyShipDamagedEvent (Ships.EnemyHealth);
-            WaitFor (() => Find ("Victory") != null, Patient);
+            WaitFor (() => Find ("Victory") != null);
         }
 
         /// <summary>A line from the server, through the network manager's receive path.</summary>
@@ -98,7 +95,7 @@ namespace Tests {
         PlayerProfile ServerProfile () {
             PlayerProfile profile = null;
             NetworkManager.Instance.GetProfile ((err, data) => profile = JsonSerialization.Deserialize<PlayerProfile> (data));
-            WaitFor (() => profile != null, Patient);
+            WaitFor (() => profile != null);
             return profile;
         }
 
@@ -116,14 +113,14 @@ namespace Tests {
             PassTutorial ();
             var me = Text ("PlayerName");
             Run ("tap Fight");
-            WaitFor (() => Scene == "Matching" && Find ("Searching") != null, Patient);
+            WaitFor (() => Scene == "Matching" && Find ("Searching") != null);
             // A match without the enemy's name, before the search has joined the server's matcher (1.5 s in).
             Receive ("{\"i\":180,\"t\":\"matched\",\"s\":\"{}\"}");
             WaitPort ();
             Assert.NotEqual (180, Session.EnemyExp);
 
             Run ("tap Fight");
-            WaitFor (() => Find ("EnemyNameLabel") != null && Text ("EnemyNameLabel") != "", Patient);
+            WaitFor (() => Find ("EnemyNameLabel") != null && Text ("EnemyNameLabel") != "");
             var enemy = Text ("EnemyNameLabel");
             Assert.Equal (me, Text ("PlayerNameLabel"));
             WaitBattle ("Battle");
@@ -187,11 +184,11 @@ namespace Tests {
             Run ("tap Continue");
             WaitPort ();
             Run ("tap Shop");
-            WaitFor (() => Find ("Powerup0BuyMoney") != null && !Globals.IsUILocked, Patient);
+            WaitFor (() => Find ("Powerup0BuyMoney") != null && !Globals.IsUILocked);
             Run ("tap Powerup0BuyMoney");
-            WaitFor (() => Session.Profile.Ship.Powerup == 1 && !Globals.IsUILocked, Patient);
+            WaitFor (() => Session.Profile.Ship.Powerup == 1 && !Globals.IsUILocked);
             Run ("tap ShopClose");
-            WaitFor (() => Find ("Fight") != null && !Globals.IsUILocked, Patient);
+            WaitFor (() => Find ("Fight") != null && !Globals.IsUILocked);
             MatchedBattle ();
 
             Ships.RaiseOnPlayerShipDamagedEvent (30);
@@ -227,7 +224,7 @@ namespace Tests {
             Assert.Equal ("+60", Text ("MoneyValue"));
             Assert.Equal ("2", Text ("Level"));
             Run ("tap SailToPort");
-            WaitFor (() => Find ("Levelup") != null, Patient);
+            WaitFor (() => Find ("Levelup") != null);
             Assert.Equal ("2", Text ("NewLevel"));
             Assert.NotNull (Find ("SpecialUnlock"));
             Assert.Null (Find ("Rewards"));
@@ -239,7 +236,7 @@ namespace Tests {
             MatchedBattle ();
             SinkEnemy ();
             Run ("tap SailToPort");
-            WaitFor (() => Find ("Levelup") != null, Patient);
+            WaitFor (() => Find ("Levelup") != null);
             Assert.Equal ("3", Text ("NewLevel"));
             Assert.NotNull (Find ("UnlockItem"));
             Assert.Null (Find ("SpecialUnlock"));
@@ -251,7 +248,7 @@ namespace Tests {
 
             MatchedBattle ();
             Ships.RaiseOnPlayerShipDamagedEvent (Ships.PlayerHealth);
-            WaitFor (() => Find ("Defeat") != null, Patient);
+            WaitFor (() => Find ("Defeat") != null);
             Assert.True (Session.IsWeLost);
             Assert.Equal (Session.EnemyName, Text ("DefeatEnemyName"));
             Assert.Null (Find ("Victory"));
@@ -269,7 +266,7 @@ namespace Tests {
             Assert.NotNull (Find ("Fire"));
             Run ("tap Exit", "tap ExitAccept");
             var x = Ships.EnemySpawnPoint.position.x;
-            WaitFor (() => Find ("Defeat") != null, Patient);
+            WaitFor (() => Find ("Defeat") != null);
             Assert.True (Session.IsWeLost);
             Run ("wait 1");
             Assert.True (Ships.EnemySpawnPoint.position.x > x + 1f, "the enemy sails away");
@@ -283,7 +280,7 @@ namespace Tests {
             Run ("tap Continue");
             WaitPort ();
             Run ("tap Fight");
-            WaitFor (() => Scene == "Matching" && Find ("Searching") != null, Patient);
+            WaitFor (() => Scene == "Matching" && Find ("Searching") != null);
             // At once (frames in real time, as the notice comes from the socket), not by the matching's later check (6.5 s in).
             Host.RealTime = true;
             Run ("drop");

@@ -49,12 +49,16 @@ namespace Tests {
             }
         }
 
-        /// <summary>Runs frames until the condition holds, at most for the given game time.</summary>
-        protected void WaitFor (Func<bool> condition, float seconds = 15f) {
-            for (var t = 0f; t < seconds && !condition (); t += GameHost.FrameTime) {
+        /// <summary>
+        /// Runs frames until the condition holds: at most for the given game time, or with none given at most
+        /// 30 s of real time (the server answers in real time, and frames run faster).
+        /// </summary>
+        protected void WaitFor (Func<bool> condition, float seconds = 0f) {
+            var clock = System.Diagnostics.Stopwatch.StartNew ();
+            for (var t = 0f; !condition () && (seconds > 0f ? t < seconds : clock.Elapsed.TotalSeconds < 30); t += GameHost.FrameTime) {
                 Host.Wait (GameHost.FrameTime);
             }
-            Assert.True (condition (), "condition not met in " + seconds + " s");
+            Assert.True (condition (), "condition not met");
         }
 
         /// <summary>The active object of that name, or null.</summary>
