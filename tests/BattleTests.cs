@@ -22,60 +22,9 @@ namespace Tests {
 
         static ParametersManager Params { get { return ParametersManager.Instance; } }
 
-        /// <summary>Waits until the port's intro is over and its status panel shows the profile.</summary>
-        void WaitPort () {
-            WaitFor (() => Scene == "PlayerProfile" && Find ("PlayerName") != null && Text ("PlayerName") != "" && !Globals.IsUILocked);
-        }
-
-        /// <summary>Waits until the battle is set up and takes input.</summary>
-        void WaitBattle (string scene) {
-            WaitFor (() => Scene == scene && Find ("Fire") != null && AimManager.IsInstanceCreated () && AimManager.Instance.AllowUserInput && !Globals.IsUILocked);
-        }
-
-        /// <summary>Waits until the main menu offers the saved account.</summary>
-        void WaitMenu () {
-            WaitFor (() => Scene == "MainMenu" && Find ("Continue") != null && Find ("QuickPlay") == null);
-        }
-
-        /// <summary>A new player's first port visit: quick play.</summary>
-        void NewPlayerPort () {
-            StartGame ();
-            Run ("tap QuickPlay");
-            WaitPort ();
-        }
-
-        /// <summary>A new player's tutorial battle: TutorialFight on the first port visit.</summary>
-        void TutorialBattle () {
-            NewPlayerPort ();
-            Run ("tap TutorialFight");
-            WaitBattle ("TutorialBattle");
-        }
-
-        /// <summary>Leaves the battle (exit, accept) and sails to the port.</summary>
-        void LeaveBattle () {
-            Run ("tap Exit", "tap ExitAccept");
-            SailToPort ();
-        }
-
-        void SailToPort () {
-            WaitFor (() => Find ("SailToPort") != null);
-            Run ("tap SailToPort");
-            WaitPort ();
-        }
-
-        /// <summary>Plays the tutorial through (its battle left, the first shop visit) to the port's normal menu.</summary>
-        void PassTutorial () {
-            TutorialBattle ();
-            LeaveBattle ();
-            Run ("tap TutorialShop");
-            WaitFor (() => Find ("ShopClose") != null);
-            Run ("tap ShopClose");
-            WaitFor (() => Find ("Fight") != null && !Globals.IsUILocked);
-        }
-
         void MatchedBattle () {
             Run ("tap Fight");
-            WaitBattle ("Battle");
+            WaitForBattle ("Battle");
         }
 
         /// <summary>The hit that sinks the enemy (as a projectile's would), then the victory screen.</summary>
@@ -116,20 +65,21 @@ namespace Tests {
             WaitFor (() => Scene == "Matching" && Find ("Searching") != null);
             // A match without the enemy's name, before the search has joined the server's matcher (1.5 s in).
             Receive ("{\"i\":180,\"t\":\"matched\",\"s\":\"{}\"}");
-            WaitPort ();
+            WaitForPort ();
             Assert.NotEqual (180, Session.EnemyExp);
 
             Run ("tap Fight");
             WaitFor (() => Find ("EnemyNameLabel") != null && Text ("EnemyNameLabel") != "");
             var enemy = Text ("EnemyNameLabel");
             Assert.Equal (me, Text ("PlayerNameLabel"));
-            WaitBattle ("Battle");
+            WaitForBattle ("Battle");
             Assert.Equal (me, Text ("PlayerName"));
             Assert.Equal (enemy, Text ("EnemyName"));
         }
 
         [Fact]
         public void WheelsAimFireLocksCannonHitsLowerBarsAndLightFires () {
+            QuickPlayToPort ();
             TutorialBattle ();
             var aim = AimManager.Instance;
             aim.SetPosition (0.5f, 0.5f);
@@ -170,7 +120,7 @@ namespace Tests {
         [Fact]
         public void PowerupAppliesOnceTellsServerAndEnemyUsesItsOwnAfterPlayerFires () {
             // A returning player of level 4 (powerup 0 for sale): the server's accounts file is edited while the game is stopped.
-            NewPlayerPort ();
+            QuickPlayToPort ();
             var exp = Params.GetExpByLevel (4);
             Host.Stop ();
             var path = Path.Combine (DataFolder, "accounts.json");
@@ -182,11 +132,11 @@ namespace Tests {
             File.WriteAllText (path, accounts.ToJsonString ());
             Host.Start ();
             Run ("tap Continue");
-            WaitPort ();
+            WaitForPort ();
             Run ("tap Shop");
             WaitFor (() => Find ("Powerup0BuyMoney") != null && !Globals.IsUILocked);
             Run ("tap Powerup0BuyMoney");
-            WaitFor (() => Session.Profile.Ship.Powerup == 1 && !Globals.IsUILocked);
+            WaitFor (() => Profile.Ship.Powerup == 1 && !Globals.IsUILocked);
             Run ("tap ShopClose");
             WaitFor (() => Find ("Fight") != null && !Globals.IsUILocked);
             MatchedBattle ();
@@ -228,7 +178,7 @@ namespace Tests {
             Assert.Equal ("2", Text ("NewLevel"));
             Assert.NotNull (Find ("SpecialUnlock"));
             Assert.Null (Find ("Rewards"));
-            WaitPort ();
+            WaitForPort ();
             Assert.Equal ("2", Text ("Level"));
 
             // Level 2 (46 exp): a win gives 40 exp, level 3 with hull 1 unlocked, 200 money and 2 gems.
@@ -242,7 +192,7 @@ namespace Tests {
             Assert.Null (Find ("SpecialUnlock"));
             Assert.Equal ("200", Text ("RewardMoney"));
             Assert.Equal ("2", Text ("RewardGems"));
-            WaitPort ();
+            WaitForPort ();
             Assert.Equal ("3", Text ("Level"));
             Assert.Equal (money + 70 + 200, Session.Profile.Money);
 
@@ -257,6 +207,7 @@ namespace Tests {
 
         [Fact]
         public void ExitAsksDenyReturnsToBattleAcceptLosesAndEnemySailsAway () {
+            QuickPlayToPort ();
             TutorialBattle ();
             Run ("tap Exit");
             Assert.NotNull (Find ("ConfirmExit"));
@@ -276,9 +227,9 @@ namespace Tests {
         public void DroppedConnectionInPortMatchingAndBattleLeadsToMainMenu () {
             PassTutorial ();
             Run ("drop");
-            WaitMenu ();
+            WaitForMenu ();
             Run ("tap Continue");
-            WaitPort ();
+            WaitForPort ();
             Run ("tap Fight");
             WaitFor (() => Scene == "Matching" && Find ("Searching") != null);
             // At once (frames in real time, as the notice comes from the socket), not by the matching's later check (6.5 s in).
@@ -286,16 +237,17 @@ namespace Tests {
             Run ("drop");
             WaitFor (() => Scene == "MainMenu", 4f);
             Host.RealTime = false;
-            WaitMenu ();
+            WaitForMenu ();
             Run ("tap Continue");
-            WaitPort ();
+            WaitForPort ();
             MatchedBattle ();
             Run ("drop");
-            WaitMenu ();
+            WaitForMenu ();
         }
 
         [Fact]
         public void ShipManagerClampsDamageAndHealRaisesDamageEventAndRollsEvade () {
+            QuickPlayToPort ();
             TutorialBattle ();
             var events = new List<string> ();
             Ships.OnShipDamaged += (isPlayer, damage) => events.Add (isPlayer + " " + damage);
@@ -328,10 +280,9 @@ namespace Tests {
 
         /// <summary>Fits powerup id on the session's profile at level 26 (every powerup at its top level), enters the tutorial battle and taps Powerup; returns the powerup's value.</summary>
         int UsePowerup (int id, Action before = null) {
-            Session.Profile.Exp = Params.GetExpByLevel (26);
-            Session.Profile.Ship.Powerup = id + 1;
-            Run ("tap TutorialFight");
-            WaitBattle ("TutorialBattle");
+            Profile.Exp = Params.GetExpByLevel (26);
+            Profile.Ship.Powerup = id + 1;
+            TutorialBattle ();
             if (before != null) {
                 before ();
             }
@@ -341,7 +292,7 @@ namespace Tests {
 
         [Fact]
         public void PowerupEffectsHealVolleyDamageSpeedAndEvade () {
-            NewPlayerPort ();
+            QuickPlayToPort ();
             var health = 0;
             var heal = UsePowerup (0, () => {
                 Ships.HealPlayer (-Ships.PlayerMaxHealth * 3 / 4);
@@ -376,6 +327,7 @@ namespace Tests {
 
         [Fact]
         public void SetModeShowsOnlyItsModeAndBlurAndResultsOnlyForVictoryDefeatAndLevelup () {
+            QuickPlayToPort ();
             TutorialBattle ();
             var modes = GameModesManager.Instance;
             Session.Reward[0] = 7;

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using Client.Common;
+using Client.LocalLogics.BattleScene;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -76,6 +78,77 @@ namespace Tests {
         /// <summary>Name of the scene now loaded.</summary>
         protected static string Scene {
             get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene ().name; }
+        }
+
+        /// <summary>The player's settings.</summary>
+        private protected static PlayerManager.PlayerSettings Settings { get { return PlayerManager.Instance.Settings; } }
+
+        /// <summary>The session's profile.</summary>
+        protected static PlayerProfile Profile { get { return PlayerManager.Instance.Session.Profile; } }
+
+        /// <summary>The text of a button's child label (a buy button's price).</summary>
+        protected static string ButtonText (string button) {
+            var go = Find (button);
+            Assert.True (go != null, "no active " + button);
+            return go.GetComponentInChildren<UILabel> ().text;
+        }
+
+        /// <summary>Waits until the port shows the player's name and its opening camera move is over (taps before are ignored).</summary>
+        protected void WaitForPort () {
+            WaitFor (() => Scene == "PlayerProfile" && Find ("PlayerName") != null && Text ("PlayerName") != "" && !Globals.IsUILocked);
+        }
+
+        /// <summary>Waits until the main menu offers the saved account.</summary>
+        protected void WaitForMenu () {
+            WaitFor (() => Scene == "MainMenu" && Find ("Continue") != null && Find ("QuickPlay") == null);
+        }
+
+        /// <summary>Waits until the battle in that scene is set up (the enemy named) and takes input.</summary>
+        protected void WaitForBattle (string scene) {
+            WaitFor (() => Scene == scene && Find ("EnemyName") != null && Text ("EnemyName") != "" && Find ("Fire") != null
+                && AimManager.IsInstanceCreated () && AimManager.Instance.AllowUserInput && !Globals.IsUILocked);
+        }
+
+        /// <summary>A new player's first port visit: quick play.</summary>
+        protected void QuickPlayToPort () {
+            StartGame ();
+            Run ("tap QuickPlay");
+            WaitForPort ();
+        }
+
+        /// <summary>The tutorial battle from the port: TutorialFight.</summary>
+        protected void TutorialBattle () {
+            Run ("tap TutorialFight");
+            WaitForBattle ("TutorialBattle");
+        }
+
+        /// <summary>Leaves the battle (exit, accept: lost with health left) and sails to the port.</summary>
+        protected void LeaveBattle () {
+            Run ("tap Exit", "tap ExitAccept");
+            SailToPort ();
+        }
+
+        /// <summary>Sails from the battle's end screen to the port.</summary>
+        protected void SailToPort () {
+            WaitFor (() => Find ("SailToPort") != null);
+            Run ("tap SailToPort");
+            WaitForPort ();
+        }
+
+        /// <summary>A new player through the whole tutorial to the port's menu.</summary>
+        protected void PassTutorial () {
+            QuickPlayToPort ();
+            FinishTutorial ();
+        }
+
+        /// <summary>From a new player's first port visit: the tutorial battle left, then the first shop visit, to the port's menu.</summary>
+        protected void FinishTutorial () {
+            TutorialBattle ();
+            LeaveBattle ();
+            Run ("tap TutorialShop");
+            WaitFor (() => Find ("ShopClose") != null);
+            Run ("tap ShopClose");
+            WaitFor (() => Find ("Fight") != null && !Globals.IsUILocked);
         }
 
         public void Dispose () {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Client.Common;
-using Client.LocalLogics.PlayerProfileScene;
 using Host;
 using LeopotamGroup.Network;
 using LeopotamGroup.Serialization;
@@ -10,36 +9,9 @@ using Xunit;
 namespace Tests {
     /// <summary>The main menu: sign-in, continue, languages, quit and log out (jobs 1 to 5, 15) and the rules they rest on.</summary>
     public class MenuTests : GameTest {
-        static PlayerManager.PlayerSettings Settings { get { return PlayerManager.Instance.Settings; } }
-
-        static PlayerProfile Profile { get { return PlayerManager.Instance.Session.Profile; } }
-
         /// <summary>The settings as stored in PlayerPrefs.</summary>
         static PlayerManager.PlayerSettings SavedSettings () {
             return JsonSerialization.Deserialize<PlayerManager.PlayerSettings> (PlayerPrefs.GetString ("settings", null));
-        }
-
-        /// <summary>The text of a button's label.</summary>
-        static string ButtonText (string button) {
-            var go = Find (button);
-            Assert.True (go != null, "no active " + button);
-            return go.GetComponentInChildren<UILabel> ().text;
-        }
-
-        /// <summary>Waits until the port shows the player's name and its opening camera move is over (taps before are ignored).</summary>
-        void WaitForPort () {
-            WaitFor (() => Scene == "PlayerProfile" && Find ("PlayerName") != null && Text ("PlayerName") != "" && !Globals.IsUILocked);
-        }
-
-        /// <summary>Waits until the main menu offers QuickPlay or Continue.</summary>
-        void WaitForMenu () {
-            WaitFor (() => Scene == "MainMenu" && (Find ("QuickPlay") != null || Find ("Continue") != null));
-        }
-
-        void QuickPlayToPort () {
-            StartGame ();
-            Run ("tap QuickPlay");
-            WaitForPort ();
         }
 
         /// <summary>A temporary account made and saved, then the game restarted on the menu; returns its login.</summary>
@@ -49,21 +21,6 @@ namespace Tests {
             RestartGame ();
             WaitForMenu ();
             return guest;
-        }
-
-        /// <summary>A new player through the tutorial battle and the first shop visit to the port's menu.</summary>
-        void PassTutorial () {
-            QuickPlayToPort ();
-            Run ("tap TutorialFight");
-            WaitFor (() => Scene == "TutorialBattle" && Find ("EnemyName") != null && Text ("EnemyName") != "" && !Globals.IsUILocked);
-            Run ("tap Exit", "tap ExitAccept");
-            WaitFor (() => Find ("SailToPort") != null);
-            Run ("tap SailToPort");
-            WaitForPort ();
-            Run ("tap TutorialShop");
-            WaitFor (() => Find ("ShopClose") != null);
-            Run ("tap ShopClose");
-            WaitFor (() => Find ("Fight") != null);
         }
 
         [Fact]

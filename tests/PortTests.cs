@@ -18,21 +18,6 @@ using Items = Client.Common.IapManager.IapItems;
 namespace Tests {
     /// <summary>The port and its menus (jobs 6, 7, 9 to 14) and the rules they rest on.</summary>
     public class PortTests : GameTest {
-        static PlayerManager.PlayerSettings Settings { get { return PlayerManager.Instance.Settings; } }
-
-        static PlayerProfile Profile { get { return PlayerManager.Instance.Session.Profile; } }
-
-        /// <summary>Waits until the port's intro is over and its status panel shows the profile.</summary>
-        void EnterPort () {
-            WaitFor (() => Scene == "PlayerProfile" && Find ("PlayerName") != null && Text ("PlayerName") != "");
-        }
-
-        void QuickPlayToPort () {
-            StartGame ();
-            Run ("tap QuickPlay");
-            EnterPort ();
-        }
-
         /// <summary>A restart of the game, then Continue with the saved account; before is done on the main menu.</summary>
         void ContinueToPort (Action before = null) {
             RestartGame ();
@@ -40,32 +25,7 @@ namespace Tests {
                 before ();
             }
             Run ("tap Continue");
-            EnterPort ();
-        }
-
-        /// <summary>The tutorial battle from the port: exit, accept (lost with health left), sail back.</summary>
-        void PlayTutorialBattle () {
-            Run ("tap TutorialFight");
-            WaitFor (() => Scene == "TutorialBattle" && Find ("PlayerName") != null && Text ("PlayerName") != "");
-            Run ("tap Exit", "tap ExitAccept");
-            WaitFor (() => Find ("SailToPort") != null);
-            Run ("tap SailToPort");
-            EnterPort ();
-        }
-
-        /// <summary>A new player through the whole tutorial to the port's menu.</summary>
-        void PassTutorial () {
-            QuickPlayToPort ();
-            FinishTutorial ();
-        }
-
-        /// <summary>From a new player's first port visit: the tutorial battle and the first shop visit.</summary>
-        void FinishTutorial () {
-            PlayTutorialBattle ();
-            Run ("tap TutorialShop");
-            WaitFor (() => Find ("ShopClose") != null);
-            Run ("tap ShopClose");
-            WaitFor (() => Find ("Fight") != null);
+            WaitForPort ();
         }
 
         /// <summary>What the game prints while the action runs.</summary>
@@ -92,7 +52,7 @@ namespace Tests {
             SoomlaStore.MarkNextPurchasePaid ();
             IapManager.Instance.PurchaseItem (Items.ItemRum2xID);
             Run ("tap QuickPlay");
-            EnterPort ();
+            WaitForPort ();
             Assert.StartsWith ("Sailor ", Text ("PlayerName"));
             Assert.Equal ("1", Text ("Level"));
             Assert.Equal ("0/20", Text ("Exp"));
@@ -123,7 +83,8 @@ namespace Tests {
             Assert.Equal ((reached[1] + 1) % 3, reached[2]);
 
             // An escape from the tutorial battle earns achievement 6: its icon waits in the port.
-            PlayTutorialBattle ();
+            TutorialBattle ();
+            LeaveBattle ();
             Assert.NotNull (Find ("AchievementIcon"));
         }
 
@@ -152,12 +113,13 @@ namespace Tests {
             StartGame ();
             StoreInventory.GiveItem (Items.CurrencyGemID, 25);
             Run ("tap QuickPlay");
-            EnterPort ();
+            WaitForPort ();
             Assert.Equal (30, Profile.Gems);
             Assert.Equal ("30", Text ("Gems"));
             Assert.Equal (0, StoreInventory.GetItemBalance (Items.CurrencyGemID));
 
-            PlayTutorialBattle ();
+            TutorialBattle ();
+            LeaveBattle ();
             Run ("tap TutorialShop");
             WaitFor (() => Find ("GemPack1") != null);
             var before = JsonSerialization.Serialize (Profile);
@@ -177,7 +139,7 @@ namespace Tests {
             // A second player on this server: the twitter account, which then plays the tutorial.
             RestartGame ();
             Run ("tap RestoreTW");
-            EnterPort ();
+            WaitForPort ();
             FinishTutorial ();
             Run ("tap LeaderBoard");
             WaitFor (() => Find ("LeaderBoardItems") != null && Find ("LeaderBoardItems").transform.childCount == 3);
@@ -263,7 +225,8 @@ namespace Tests {
             Assert.Null (Find ("ProfileMenu"));
             Run ("tap TutorialShop");
             Assert.Null (Find ("ShopMenu"));
-            PlayTutorialBattle ();
+            TutorialBattle ();
+            LeaveBattle ();
             Assert.Null (Find ("ProfileMenu"));
             Run ("tap TutorialShop");
             WaitFor (() => Find ("ShopMenu") != null);

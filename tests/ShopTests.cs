@@ -1,40 +1,16 @@
 using Client.Common;
 using Client.LocalLogics.PlayerProfileScene;
 using Host;
-using LeopotamGroup.Common;
-using UnityEngine;
 using Xunit;
 
 namespace Tests {
     /// <summary>Job 8, the shop, and the rules it rests on.</summary>
     public class ShopTests : GameTest {
-        static PlayerProfile Profile {
-            get { return UnitySingleton<PlayerManager>.Instance.Session.Profile; }
-        }
-
-        /// <summary>The price a buy button shows (its child label).</summary>
-        static string Price (string button) {
-            var go = Find (button);
-            Assert.True (go != null, "no active " + button);
-            return go.GetComponentInChildren<UILabel> ().text;
-        }
-
-        /// <summary>Waits for the port's camera intro to end (the status panel is filled and shown).</summary>
-        void WaitForPort () {
-            WaitFor (() => Scene == "PlayerProfile" && Find ("Level") != null && Text ("Level") != "" && !Globals.IsUILocked);
-        }
-
         /// <summary>A new player plays the tutorial (battle left by Exit) and opens the shop from it: level 1, 120 money, 5 gems.</summary>
         void QuickPlayToShop () {
-            StartGame ();
-            Run ("tap QuickPlay");
-            WaitForPort ();
-            Run ("tap TutorialFight");
-            WaitFor (() => Scene == "TutorialBattle" && Find ("EnemyName") != null && Text ("EnemyName") != "" && !Globals.IsUILocked);
-            Run ("tap Exit", "tap ExitAccept");
-            WaitFor (() => Find ("SailToPort") != null);
-            Run ("tap SailToPort");
-            WaitForPort ();
+            QuickPlayToPort ();
+            TutorialBattle ();
+            LeaveBattle ();
             Run ("tap TutorialShop");
             WaitFor (() => Find ("ShopMenu") != null && !Globals.IsUILocked);
             Assert.Equal (new[] { 1, 120, 5 }, new[] { Profile.Level, Profile.Money, Profile.Gems });
@@ -52,13 +28,13 @@ namespace Tests {
             QuickPlayToShop ();
 
             // Stepping: each item with its price; hulls and cannons stop one past what is owned.
-            Assert.Equal ("0", Price ("HullBuyMoney"));
+            Assert.Equal ("0", ButtonText ("HullBuyMoney"));
             Run ("tap HullNext", "tap HullNext");
-            Assert.Equal (new[] { "150", "2" }, new[] { Price ("HullBuyMoney"), Price ("HullBuyGems") });
+            Assert.Equal (new[] { "150", "2" }, new[] { ButtonText ("HullBuyMoney"), ButtonText ("HullBuyGems") });
             Run ("tap CannonNext", "tap CannonNext");
-            Assert.Equal (new[] { "200", "2" }, new[] { Price ("CannonBuyMoney"), Price ("CannonBuyGems") });
+            Assert.Equal (new[] { "200", "2" }, new[] { ButtonText ("CannonBuyMoney"), ButtonText ("CannonBuyGems") });
             Run ("tap SailNext");
-            Assert.Equal ("50", Price ("SailBuy"));
+            Assert.Equal ("50", ButtonText ("SailBuy"));
 
             // A sail for money: the price is taken and the sail is owned and fitted.
             Buy ("SailBuy");
@@ -90,11 +66,11 @@ namespace Tests {
 
             // Fit sail 1 (owned, not the last bought), close, and find it on the server after a restart.
             Run ("tap HullPrev", "tap SailPrev", "tap SailPrev");
-            Assert.Equal ("0", Price ("HullBuyMoney"));
+            Assert.Equal ("0", ButtonText ("HullBuyMoney"));
             Run ("tap ShopClose");
             WaitFor (() => Find ("Fight") != null);
             RestartGame ();
-            WaitFor (() => Find ("Continue") != null);
+            WaitForMenu ();
             Run ("tap Continue");
             WaitForPort ();
             Assert.Equal (1, Profile.Ship.SailID);
@@ -106,7 +82,7 @@ namespace Tests {
             Run ("tap ShopClose");
             WaitFor (() => Find ("Fight") != null && !Globals.IsUILocked);
             // The server's account gets level 8 and funds for every part.
-            var login = UnitySingleton<PlayerManager>.Instance.Settings.Login;
+            var login = Settings.Login;
             Host.Stop ();
             var path = System.IO.Path.Combine (DataFolder, "accounts.json");
             var accounts = LeopotamGroup.Serialization.JsonSerialization.Deserialize<System.Collections.Generic.Dictionary<string, GameServer.Account>> (System.IO.File.ReadAllText (path));
@@ -119,7 +95,7 @@ namespace Tests {
             }
             System.IO.File.WriteAllText (path, LeopotamGroup.Serialization.JsonSerialization.Serialize (accounts));
             Host.Start ();
-            WaitFor (() => Find ("Continue") != null);
+            WaitForMenu ();
             Run ("tap Continue");
             WaitForPort ();
             Run ("tap Shop");
