@@ -17,7 +17,8 @@ namespace Tests {
     public abstract class GameTest : IDisposable {
         [ModuleInitializer]
         internal static void SetProxy () {
-            if (Environment.GetEnvironmentVariable ("http_proxy") == null) {
+            Uri proxy;
+            if (!Uri.TryCreate (Environment.GetEnvironmentVariable ("http_proxy"), UriKind.Absolute, out proxy) || !proxy.IsLoopback) {
                 Environment.SetEnvironmentVariable ("http_proxy", "http://127.0.0.1:5000");
             }
         }
