@@ -181,8 +181,8 @@ namespace GameServer {
                     p.AllowedCannons = p.Ship.CannonID = id;
                     break;
                 case PurchaseItemType.Sail:
-                    Array.Resize (ref p.AllowedSails, p.AllowedSails.Length + 1);
-                    p.AllowedSails[p.AllowedSails.Length - 1] = p.Ship.SailID = id;
+                    AddSail (p, id);
+                    p.Ship.SailID = id;
                     break;
                 case PurchaseItemType.CannonMuzzle:
                     p.Ship.MuzzleID = id + 1;
@@ -195,6 +195,11 @@ namespace GameServer {
                     break;
             }
             return null;
+        }
+
+        static void AddSail (PlayerProfile p, int sail) {
+            Array.Resize (ref p.AllowedSails, p.AllowedSails.Length + 1);
+            p.AllowedSails[p.AllowedSails.Length - 1] = sail;
         }
 
         /// <summary>
@@ -223,8 +228,7 @@ namespace GameServer {
             p.Ship.ChamberID = Math.Max (p.Ship.ChamberID, t.Ship.ChamberID);
             foreach (var sail in t.AllowedSails) {
                 if (Array.IndexOf (p.AllowedSails, sail) < 0) {
-                    Array.Resize (ref p.AllowedSails, p.AllowedSails.Length + 1);
-                    p.AllowedSails[p.AllowedSails.Length - 1] = sail;
+                    AddSail (p, sail);
                 }
             }
             for (var i = 0; i < p.Achievements.Length && i < t.Achievements.Length; i++) {
