@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
-using System.Text.Json.Nodes;
 using Client.Common;
 using Client.LocalLogics.BattleScene;
 using Host;
@@ -122,17 +120,10 @@ namespace Tests {
             // A returning player of level 4 (powerup 0 for sale): the server's accounts file is edited while the game is stopped.
             QuickPlayToPort ();
             var exp = Params.GetExpByLevel (4);
-            Host.Stop ();
-            var path = Path.Combine (DataFolder, "accounts.json");
-            var accounts = JsonNode.Parse (File.ReadAllText (path));
-            foreach (var account in accounts.AsObject ()) {
-                account.Value["p"]["e"] = exp;
-                account.Value["p"]["tp"] = true;
-            }
-            File.WriteAllText (path, accounts.ToJsonString ());
-            Host.Start ();
-            Run ("tap Continue");
-            WaitForPort ();
+            ContinueWithServerProfiles (profile => {
+                profile.Exp = exp;
+                profile.IsTutorialPassed = true;
+            });
             Run ("tap Shop");
             WaitFor (() => Find ("Powerup0BuyMoney") != null && !Globals.IsUILocked);
             Run ("tap Powerup0BuyMoney");

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Client.Common;
 using Client.LocalLogics.BattleScene;
 using Host;
+using LeopotamGroup.Serialization;
 using UnityEngine;
 using Xunit;
 
@@ -62,6 +64,24 @@ namespace Tests {
                 Host.Wait (GameHost.FrameTime);
             }
             Assert.True (condition (), "condition not met");
+        }
+
+        /// <summary>
+        /// Stops the game, changes every profile the server keeps in its accounts file, starts again and
+        /// continues to the port.
+        /// </summary>
+        protected void ContinueWithServerProfiles (Action<PlayerProfile> change) {
+            Host.Stop ();
+            var path = Path.Combine (DataFolder, "accounts.json");
+            var accounts = JsonSerialization.Deserialize<Dictionary<string, GameServer.Account>> (File.ReadAllText (path));
+            foreach (var account in accounts.Values) {
+                change (account.Profile);
+            }
+            File.WriteAllText (path, JsonSerialization.Serialize (accounts));
+            Host.Start ();
+            WaitForMenu ();
+            Run ("tap Continue");
+            WaitForPort ();
         }
 
         /// <summary>The active object of that name, or null.</summary>

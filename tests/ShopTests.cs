@@ -82,22 +82,11 @@ namespace Tests {
             Run ("tap ShopClose");
             WaitFor (() => Find ("Fight") != null && !Globals.IsUILocked);
             // The server's account gets level 8 and funds for every part.
-            var login = Settings.Login;
-            Host.Stop ();
-            var path = System.IO.Path.Combine (DataFolder, "accounts.json");
-            var accounts = LeopotamGroup.Serialization.JsonSerialization.Deserialize<System.Collections.Generic.Dictionary<string, GameServer.Account>> (System.IO.File.ReadAllText (path));
-            foreach (var account in accounts.Values) {
-                if (account.Login == login) {
-                    account.Profile.Exp = 980;
-                    account.Profile.Money = 10000;
-                    account.Profile.Gems = 100;
-                }
-            }
-            System.IO.File.WriteAllText (path, LeopotamGroup.Serialization.JsonSerialization.Serialize (accounts));
-            Host.Start ();
-            WaitForMenu ();
-            Run ("tap Continue");
-            WaitForPort ();
+            ContinueWithServerProfiles (profile => {
+                profile.Exp = 980;
+                profile.Money = 10000;
+                profile.Gems = 100;
+            });
             Run ("tap Shop");
             WaitFor (() => Find ("ShopMenu") != null && !Globals.IsUILocked);
 
