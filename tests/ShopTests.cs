@@ -1,6 +1,7 @@
 using Client.Common;
 using Client.LocalLogics.PlayerProfileScene;
 using Host;
+using LeopotamGroup.Notifications;
 using Xunit;
 
 namespace Tests {
@@ -44,8 +45,9 @@ namespace Tests {
             Run ("tap SailNext");
             Buy ("SailBuy");
             Run ("tap SailNext");
-            // Without the funds (20 left for 50) nothing changes.
+            // Without the funds (20 left for 50) the refusal frees the shop and nothing changes.
             Buy ("SailBuy");
+            Assert.False (LoadingIndicator.Instance.IsVisible);
             Assert.Equal (20, Profile.Money);
             Assert.DoesNotContain (3, Profile.AllowedSails);
 

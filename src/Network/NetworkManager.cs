@@ -160,7 +160,7 @@ namespace LeopotamGroup.Network {
         }
 
         /// <summary>
-        /// Buys an item, answers the profile (on refusal too, with the error).
+        /// Buys an item, answers the profile.
         /// </summary>
         /// <param name="type">Item type.</param>
         /// <param name="id">Item ID.</param>

@@ -23,7 +23,7 @@ namespace GameServer {
         }
 
         /// <summary>
-        /// Does one request under the lock; the answer gets the profile unless the command answers something else.
+        /// Does one request under the lock; the answer gets the profile on success unless the command answers something else.
         /// </summary>
         void Handle (Session session, NetworkMessage request, NetworkMessage answer) {
             if (request.Target == "login") {
@@ -103,7 +103,9 @@ namespace GameServer {
                     answer.Error = "network.unknown-error";
                     return;
             }
-            answer.Payload = JsonSerialization.Serialize (p);
+            if (answer.Error == null) {
+                answer.Payload = JsonSerialization.Serialize (p);
+            }
             Save ();
         }
 

@@ -215,6 +215,13 @@ namespace Client.LocalLogics.PlayerProfileScene
                 // the profile.
                 UnitySingleton<NetworkManager>.Instance.PurchaseItem(PurchaseItemType.Hull, UnitySingleton<PlayerManager>.Instance.Session.Profile.AllowedHulls + 1, currencyType, delegate (string err, string data)
                 {
+                    if (err != null)
+                    {
+                        Globals.IsUILocked = false;
+                        UnitySingleton<LoadingIndicator>.Instance.Show(false);
+                        cb();
+                        return;
+                    }
                     // The whole profile is replaced with the server's copy, so money, gems and
                     // allowed parts come only from the reply.
                     UnitySingleton<PlayerManager>.Instance.Session.Profile = JsonSerialization.Deserialize<PlayerProfile>(data);
@@ -240,6 +247,13 @@ namespace Client.LocalLogics.PlayerProfileScene
                 }
                 UnitySingleton<NetworkManager>.Instance.PurchaseItem(PurchaseItemType.Sail, sailID, PurchaseCurrencyType.Money, delegate (string err, string data)
                 {
+                    if (err != null)
+                    {
+                        Globals.IsUILocked = false;
+                        UnitySingleton<LoadingIndicator>.Instance.Show(false);
+                        cb();
+                        return;
+                    }
                     UnitySingleton<PlayerManager>.Instance.Session.Profile = JsonSerialization.Deserialize<PlayerProfile>(data);
 
                     UpdateVisuals();
@@ -265,6 +279,13 @@ namespace Client.LocalLogics.PlayerProfileScene
                 // Same rule as hulls: with AllowedCannons = 4 the request is for cannon 5.
                 UnitySingleton<NetworkManager>.Instance.PurchaseItem(PurchaseItemType.Cannon, UnitySingleton<PlayerManager>.Instance.Session.Profile.AllowedCannons + 1, currencyType, delegate (string err, string data)
                 {
+                    if (err != null)
+                    {
+                        Globals.IsUILocked = false;
+                        UnitySingleton<LoadingIndicator>.Instance.Show(false);
+                        cb();
+                        return;
+                    }
                     UnitySingleton<PlayerManager>.Instance.Session.Profile = JsonSerialization.Deserialize<PlayerProfile>(data);
 
                     UpdateVisuals();
@@ -291,6 +312,13 @@ namespace Client.LocalLogics.PlayerProfileScene
                 // and cannons are.
                 UnitySingleton<NetworkManager>.Instance.PurchaseItem(PurchaseItemType.CannonMuzzle, UnitySingleton<PlayerManager>.Instance.Session.Profile.Ship.MuzzleID, currencyType, delegate (string err, string data)
                 {
+                    if (err != null)
+                    {
+                        Globals.IsUILocked = false;
+                        UnitySingleton<LoadingIndicator>.Instance.Show(false);
+                        cb();
+                        return;
+                    }
                     UnitySingleton<PlayerManager>.Instance.Session.Profile = JsonSerialization.Deserialize<PlayerProfile>(data);
 
                     UpdateVisuals();
@@ -316,6 +344,13 @@ namespace Client.LocalLogics.PlayerProfileScene
                 // Chambers, like muzzles, use the ID currently fitted on the ship.
                 UnitySingleton<NetworkManager>.Instance.PurchaseItem(PurchaseItemType.CannonChamber, UnitySingleton<PlayerManager>.Instance.Session.Profile.Ship.ChamberID, currencyType, delegate (string err, string data)
                 {
+                    if (err != null)
+                    {
+                        Globals.IsUILocked = false;
+                        UnitySingleton<LoadingIndicator>.Instance.Show(false);
+                        cb();
+                        return;
+                    }
                     UnitySingleton<PlayerManager>.Instance.Session.Profile = JsonSerialization.Deserialize<PlayerProfile>(data);
 
                     UpdateVisuals();
@@ -340,6 +375,13 @@ namespace Client.LocalLogics.PlayerProfileScene
                 }
                 UnitySingleton<NetworkManager>.Instance.PurchaseItem(PurchaseItemType.Powerup, id, currencyType, delegate (string err, string data)
                 {
+                    if (err != null)
+                    {
+                        Globals.IsUILocked = false;
+                        UnitySingleton<LoadingIndicator>.Instance.Show(false);
+                        cb();
+                        return;
+                    }
                     UnitySingleton<PlayerManager>.Instance.Session.Profile = JsonSerialization.Deserialize<PlayerProfile>(data);
 
                     UpdateVisuals();
@@ -439,8 +481,11 @@ namespace Client.LocalLogics.PlayerProfileScene
             UnitySingleton<NetworkManager>.Instance.SetShipConfig(profile.Ship, delegate (string err, string data)
             {
                 // The profile is replaced before cb runs, so cb and anything it calls see the
-                // server's copy.
-                UnitySingleton<PlayerManager>.Instance.Session.Profile = JsonSerialization.Deserialize<PlayerProfile>(data);
+                // server's copy. A failed upload keeps the profile held.
+                if (err == null)
+                {
+                    UnitySingleton<PlayerManager>.Instance.Session.Profile = JsonSerialization.Deserialize<PlayerProfile>(data);
+                }
                 cb();
             });
         }
