@@ -272,9 +272,12 @@ namespace Client.LocalLogics.BattleScene {
             NetworkManager.Instance.GetProfile ((err, data) => {
                 LoadingIndicator.Instance.Show (false);
                 // Level-up is checked before the profile is replaced below, so it compares against
-                // the profile held during the battle, not the fresh one from the server.
+                // the profile held during the battle, not the fresh one from the server. A failed
+                // request keeps the profile held.
                 var isLevelUp = _levelupLogic.IsLevelUp ();
-                PlayerManager.Instance.Session.Profile = LeopotamGroup.Serialization.JsonSerialization.Deserialize<PlayerProfile> (data);
+                if (err == null) {
+                    PlayerManager.Instance.Session.Profile = LeopotamGroup.Serialization.JsonSerialization.Deserialize<PlayerProfile> (data);
+                }
                 if (isLevelUp) {
                     GameModesManager.Instance.SetMode (GameModesManager.GameMode.Levelup);
                     return;
