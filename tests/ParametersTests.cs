@@ -55,7 +55,7 @@ namespace Tests {
         }
 
         [Fact]
-        public void HullCannonSailAndPowerupPricesWithOutOfRangeIdsInvalid () {
+        public void HullCannonSailAndPowerupPricesWithOutOfRangeIdsAndTiersInvalid () {
             Assert.Equal (new[] { 0, 0 }, _params.GetHullPrice (0));
             Assert.Equal (new[] { 4500, 45 }, _params.GetHullPrice (20));
             Assert.Equal (Invalid, _params.GetHullPrice (21));
@@ -67,6 +67,9 @@ namespace Tests {
             Assert.Equal (50, _params.GetSailPrice (7));
             Assert.Equal (new[] { 50, 4 }, _params.GetPowerupPrice (0, 2));
             Assert.Equal (Invalid, _params.GetPowerupPrice (5, 0));
+            // Tier -1 (not yet available) and a tier past the last are invalid too.
+            Assert.Equal (Invalid, _params.GetPowerupPrice (0, -1));
+            Assert.Equal (Invalid, _params.GetPowerupPrice (0, 3));
         }
 
         [Fact]

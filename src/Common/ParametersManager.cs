@@ -587,7 +587,7 @@ namespace Client.Common {
         /// <param name="powerupID">ID усиления.</param>
         /// <param name="powerupLevel">Уровень усиления.</param>
         public int[] GetPowerupPrice(int powerupID, int powerupLevel) {
-            return powerupID >= 0 && powerupID < PowerupPrices.Length ? PowerupPrices[powerupID][powerupLevel] : InvalidPrices;
+            return powerupID >= 0 && powerupID < PowerupPrices.Length && powerupLevel >= 0 && powerupLevel < PowerupPrices[powerupID].Length ? PowerupPrices[powerupID][powerupLevel] : InvalidPrices;
         }
 
         /// <summary>
