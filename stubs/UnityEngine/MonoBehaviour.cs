@@ -78,6 +78,9 @@ namespace UnityEngine {
 
         /// <summary>Cancels every pending Invoke of this behaviour.</summary>
         public void CancelInvoke () => EngineLoop.invokes.RemoveAll (i => i.owner == this);
+
+        /// <summary>Cancels the pending Invokes of that method of this behaviour.</summary>
+        public void CancelInvoke (string methodName) => EngineLoop.invokes.RemoveAll (i => i.owner == this && i.name == methodName);
     }
 
     /// <summary>A running coroutine; yield it to wait for its end.</summary>

@@ -172,7 +172,8 @@ namespace Client.LocalLogics.BattleScene {
         public void Hit () {
             HitFader.gameObject.SetActive (true);
             HitFader.PlayForward ();
-            // The fader is hidden after 1 s, and each hit re-queues this.
+            // The fader is hidden 1 s after the latest hit: each hit drops the earlier queued call.
+            CancelInvoke ("DisableHitFader");
             Invoke ("DisableHitFader", 1f);
             // The coroutine is started and stopped by name, since StopCoroutine with a string only
             // stops coroutines started with that string. A new hit restarts the shake.
