@@ -66,12 +66,11 @@ namespace Client.LocalLogics.BattleScene
         /// </summary>
         void Update()
         {
-            // The point is taken before time advances, so a zero or negative delta still lands at
-            // t = 1 on a later frame.
-            Vector3 pos = GetProjectilePathPoint(_currFlyTime, _start, _target);
             // Progress is normalized, so a flyTime of 2 reaches 1 after two seconds. A flyTime of
             // zero gives infinity and impacts on the first frame.
             _currFlyTime += Time.deltaTime / _maxFlyTime;
+            // The point is taken after time advances, so the impact frame lands on the target.
+            Vector3 pos = GetProjectilePathPoint(_currFlyTime, _start, _target);
             _cachedTransform.position = pos;
             // A shot also ends early if the arc reaches y = 0 or below, which can happen when the
             // target lies below the start.
