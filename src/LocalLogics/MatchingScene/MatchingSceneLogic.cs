@@ -240,9 +240,9 @@ namespace Client.LocalLogics.MatchingScene
             UnitySingleton<SoundManager>.Instance.PlayFX(MatchFX, SoundFXChannel.First);
 
             yield return new WaitForSeconds(3f);
-            // Fades to 0 and not 1, as the battle scene is entered without a dark screen; both FX
-            // channels stop before navigating so sounds do not carry over.
-            UnitySingleton<FadeManager>.Instance.StartFadeTo(0f, 0.5f, delegate
+            // Fades to 1 like the other redirects; the battle scene fades back to 0 at its start.
+            // Both FX channels stop before navigating so sounds do not carry over.
+            UnitySingleton<FadeManager>.Instance.StartFadeTo(1f, 0.5f, delegate
                 {
                     UnitySingleton<SoundManager>.Instance.StopFX(SoundFXChannel.First);
                     UnitySingleton<SoundManager>.Instance.StopFX(SoundFXChannel.Second);
