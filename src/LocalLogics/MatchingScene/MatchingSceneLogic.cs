@@ -301,7 +301,7 @@ namespace Client.LocalLogics.MatchingScene
         void UpdateRateAppStats()
         {
             if (UnitySingleton<PlayerManager>.Instance.Settings.IsNeverRateAgain
-                || UnitySingleton<PlayerManager>.Instance.Settings.RatedDays >= 3)
+                || UnitySingleton<PlayerManager>.Instance.Settings.RatedDays >= PlayerManager.RateDays)
             {
                 return;
             }
@@ -319,14 +319,14 @@ namespace Client.LocalLogics.MatchingScene
             {
                 // Visits past the second on the same day are not counted and not saved.
                 if (UnitySingleton<PlayerManager>.Instance.Settings.RatedLastDayAttempts
-                     >= 2)
+                     >= PlayerManager.RateAttemptsPerDay)
                 {
                     return;
                 }
 
                 UnitySingleton<PlayerManager>.Instance.Settings.RatedLastDayAttempts++;
                 if (UnitySingleton<PlayerManager>.Instance.Settings.RatedLastDayAttempts
-                    >= 2)
+                    >= PlayerManager.RateAttemptsPerDay)
                 {
                     UnitySingleton<PlayerManager>.Instance.Settings.RatedDays++;
                 }

@@ -169,7 +169,7 @@ namespace Client.LocalLogics.PlayerProfileScene
             {
                 // The rate prompt appears only after at least 3 counted days, and never once the
                 // player chose OK or Never.
-                if (!UnitySingleton<PlayerManager>.Instance.Settings.IsNeverRateAgain && UnitySingleton<PlayerManager>.Instance.Settings.RatedDays >= 3)
+                if (!UnitySingleton<PlayerManager>.Instance.Settings.IsNeverRateAgain && UnitySingleton<PlayerManager>.Instance.Settings.RatedDays >= PlayerManager.RateDays)
                 {
                     ShowBluredBackground(true);
                     _menuSelector.ShowItem(4); // rate notification
