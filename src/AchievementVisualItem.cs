@@ -73,7 +73,7 @@ public class AchievementVisualItem : MonoBehaviour
         // Levels go 0 to 2; a level outside that range counts as completed, and the text of the
         // nearest level is shown.
         int actualLevel = Mathf.Clamp(level, 0, 2);
-        bool isCompleted = !Equals(actualLevel, level);
+        bool isCompleted = actualLevel != level;
 
         _title.text = Localization.Get(string.Format(TitlePath, id)).FixRtl(false);
         _desc.text = Localization.Get(string.Format(DescPath, id, actualLevel)).FixRtl(false);

@@ -122,9 +122,9 @@ namespace Client.LocalLogics.BattleScene {
         /// Updates health of all attached views.
         /// </summary>
         void UpdateVisuals () {
-            PlayerHealth.value = (float) ShipManager.Instance.PlayerHealth / (float) ShipManager.Instance.PlayerMaxHealth;
+            PlayerHealth.value = (float) ShipManager.Instance.PlayerHealth / ShipManager.Instance.PlayerMaxHealth;
             PlayerHealth.foregroundWidget.color = GetHealthColor (PlayerHealth.value);
-            EnemyHealth.value = (float) ShipManager.Instance.EnemyHealth / (float) ShipManager.Instance.EnemyMaxHealth;
+            EnemyHealth.value = (float) ShipManager.Instance.EnemyHealth / ShipManager.Instance.EnemyMaxHealth;
             EnemyHealth.foregroundWidget.color = GetHealthColor (EnemyHealth.value);
         }
 
@@ -166,7 +166,7 @@ namespace Client.LocalLogics.BattleScene {
             if (NetworkManager.Instance.IsConnected) {
                 // Remaining health is sent as a whole percentage, truncated toward zero; 37 of 120
                 // gives 30.83, sent as 30.
-                NetworkManager.Instance.EndBattle (isPlayerLost, (int) ((float) ShipManager.Instance.PlayerHealth / (float) ShipManager.Instance.PlayerMaxHealth * 100f), (err, data) => {
+                NetworkManager.Instance.EndBattle (isPlayerLost, (int) ((float) ShipManager.Instance.PlayerHealth / ShipManager.Instance.PlayerMaxHealth * 100f), (err, data) => {
                     if (err == null && data != null) {
                         // Reward is read as an int array whose first entry is added to experience
                         // when checking the level.

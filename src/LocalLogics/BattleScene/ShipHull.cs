@@ -55,7 +55,7 @@ namespace Client.LocalLogics.BattleScene
                     var prefab = Resources.Load<GameObject> (ShipHullFirePath);
                     foreach (var fireRoot in FirePlaces)
                     {
-                        var go = Instantiate (prefab) as GameObject;
+                        var go = Instantiate (prefab);
                         go.transform.SetParent (fireRoot.transform, false);
                         go.transform.localRotation = Quaternion.identity;
                         go.transform.localPosition = Vector3.zero;

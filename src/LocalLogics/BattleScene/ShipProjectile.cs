@@ -141,7 +141,7 @@ namespace Client.LocalLogics.BattleScene
             {
                 // Player shots must physically land within 0.5 units of a ShipMask collider, and
                 // then survive the enemy's evade roll.
-                if (Physics.CheckSphere(_cachedTransform.position, ExplosionRadius, (int)Layers.ShipMask)
+                if (Physics.CheckSphere(_cachedTransform.position, ExplosionRadius, Layers.ShipMask)
                     && !ShipManager.Instance.IsEnemyEvaded())
                 {
                     PoolObject ExplosionFX = ShipManager.Instance.Explosions.Get();

@@ -46,7 +46,7 @@ namespace Client.LocalLogics.PlayerProfileScene
 
                 for (int i = 0, imax = UnitySingleton<PlayerManager>.Instance.Session.Profile.Achievements.Length; i < imax; i++)
                 {
-                    item = (AchievementVisualItem)Instantiate(_itemPrefab);
+                    item = Instantiate(_itemPrefab);
                     item.transform.SetParent(cachedTransform, false);
 
                     item.OnGetRewardPressed += OnItemGetRewardPressed;

@@ -64,7 +64,7 @@ namespace Client.LocalLogics.PlayerProfileScene
             {
                 int place = int.Parse(parts[index]);
                 // A place of 100 or more marks the player's own row and uses the player prefab.
-                item = (LeaderBoardVisualItem)Instantiate(place < 100 ? ItemPrefab : PlayerItemPrefab);
+                item = Instantiate(place < 100 ? ItemPrefab : PlayerItemPrefab);
                 item.Init(place, parts[index + 1], parts[index + 2], parts[index + 3]);
                 item.transform.SetParent(cachedTransform, false);
                 index += DataRecordSize;
