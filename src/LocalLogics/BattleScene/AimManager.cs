@@ -103,8 +103,7 @@ namespace Client.LocalLogics.BattleScene {
 
         void Update () {
             if (Cannon != null) {
-                var target = Target.position;
-                Cannon.AimTo (target);
+                Cannon.AimTo (Target.position);
             }
             if (IsDead) {
                 // While dead, the aim drifts toward the centre. Lerp by deltaTime closes a
@@ -147,7 +146,6 @@ namespace Client.LocalLogics.BattleScene {
             // t runs from 0 to 1 over AfterFireLockTime (0.5 s). The timeDiff steps add up to
             // about 1, so the wheels turn by about angleTarget and distTarget in total. The first
             // frame turns them by 0.
-            var timeTotal = AfterFireLockTime;
             var t = 0f;
             var angleTarget = UnityEngine.Random.Range (-RecoilAngle, RecoilAngle);
             var distTarget = UnityEngine.Random.Range (-RecoilDistance, RecoilDistance);
@@ -159,7 +157,7 @@ namespace Client.LocalLogics.BattleScene {
                 // reset to identity after the loop.
                 EyeCamera.localRotation = Quaternion.Euler (-ShootBanking * ShootBankingCurve.Evaluate (t), 0f, 0f);
                 yield return null;
-                timeDiff = Time.deltaTime / timeTotal;
+                timeDiff = Time.deltaTime / AfterFireLockTime;
                 t += timeDiff;
             }
             EyeCamera.localRotation = Quaternion.identity;

@@ -152,7 +152,7 @@ namespace Client.LocalLogics.BattleScene
             {
                 _powerupBtn.gameObject.SetActive (false);
                 // The button is hidden before use, so a second press cannot reach this point.
-                PowerupManager.Instance.UsePlayerPowerup ();
+                UsePlayerPowerup ();
             }
         }
 

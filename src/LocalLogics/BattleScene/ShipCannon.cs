@@ -47,8 +47,7 @@ namespace Client.LocalLogics.BattleScene
 
         public void AimTo (Vector3 target)
         {
-            var currPos = CachedTransform.position;
-            target.y = currPos.y;
+            target.y = CachedTransform.position.y;
             var parent = CachedTransform.parent;
             // The parent turns toward the target at the cannon's own height, so it only yaws.
             parent.LookAt (target, parent.up);

@@ -75,8 +75,7 @@ namespace Client.LocalLogics.BattleScene
         public static Texture2D GetSail (int sailID)
         {
             var path = string.Format (SailsPath, sailID);
-            var sail = Resources.Load<Texture2D> (path);
-            return sail;
+            return Resources.Load<Texture2D> (path);
         }
 
         public void SetMastState (bool state)

@@ -266,8 +266,7 @@ namespace Client.LocalLogics.BattleScene
         {
             // The roll is 0 to 99, so the chance reads as a percent. A chance of 0 or less never
             // evades, and 100 or more always evades.
-            bool result = Rng.GetInt32Static(100) < PlayerEvadeChance;
-            return result;
+            return Rng.GetInt32Static(100) < PlayerEvadeChance;
         }
 
         /// <summary>
@@ -275,8 +274,7 @@ namespace Client.LocalLogics.BattleScene
         /// </summary>
         public bool IsEnemyEvaded()
         {
-            bool result = Rng.GetInt32Static(100) < EnemyEvadeChance;
-            return result;
+            return Rng.GetInt32Static(100) < EnemyEvadeChance;
         }
 
         /// <summary>

@@ -206,7 +206,7 @@ namespace Client.LocalLogics.MatchingScene
 
             // The spring visuals and battle start run in parallel: the battle fade begins after 3
             // seconds, whatever the progress bar state.
-            StartCoroutine(OnSpringFX(this.SpringFXDelay));
+            StartCoroutine(OnSpringFX(SpringFXDelay));
 
             // Locks the UI so nothing else can be pressed while the battle loads.
             Globals.IsUILocked = true;

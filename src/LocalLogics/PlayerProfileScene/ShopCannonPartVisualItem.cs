@@ -104,7 +104,7 @@ namespace Client.LocalLogics.PlayerProfileScene
         // Текущий уровень камеры.
         public void InitChamber(int currentLevel)
         {
-            float currentValue = (UnitySingleton<ParametersManager>.Instance.GetFinalCannonCooldown(currentLevel));
+            float currentValue = UnitySingleton<ParametersManager>.Instance.GetFinalCannonCooldown(currentLevel);
             int nextLevel = Mathf.Clamp(currentLevel + 1, 0, ChamberCount);
 
             CurrentValue.text = UILocalize2.FixRtl(string.Format(Localization.Get(ChamberCurrentName), currentValue), false);
