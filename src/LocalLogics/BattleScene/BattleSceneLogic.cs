@@ -131,13 +131,13 @@ namespace Client.LocalLogics.BattleScene {
         /// <summary>
         /// Return color for specified health.
         /// </summary>
-        /// <param name="normalizedhealth">Normalized health.</param>
-        Color GetHealthColor (float normalizedhealth) {
+        /// <param name="normalizedHealth">Normalized health.</param>
+        Color GetHealthColor (float normalizedHealth) {
             // Bands: up to a third is red, up to two thirds yellow, above green; 0.5 gives yellow.
-            if (normalizedhealth <= 0.33f) {
+            if (normalizedHealth <= 0.33f) {
                 return Color.red;
             }
-            return normalizedhealth <= 0.66f ? Color.yellow : Color.green;
+            return normalizedHealth <= 0.66f ? Color.yellow : Color.green;
         }
 
         /// <summary>

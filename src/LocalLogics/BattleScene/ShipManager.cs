@@ -149,8 +149,8 @@ namespace Client.LocalLogics.BattleScene
         public static ShipCannon SpawnShipCannon(int cannonID, int muzzleID, Transform root)
         {
             // This is the same three-digit padding as hulls, under the Cannons folder.
-            string shipPath = string.Format(CannonsPath, cannonID);
-            var prefab = Resources.Load<ShipCannon>(shipPath);
+            string cannonPath = string.Format(CannonsPath, cannonID);
+            var prefab = Resources.Load<ShipCannon>(cannonPath);
             if (prefab == null) { return null; }
             var clone = Instantiate<ShipCannon>(prefab);
             if (clone != null)

@@ -124,9 +124,9 @@ namespace Client.LocalLogics.BattleScene
                 {
                     // Bot shots roll hit chance from the enemy level and then the player's evade
                     // chance. Position does not matter.
-                    PoolObject ExplosionFX = ShipManager.Instance.Explosions.Get();
-                    ExplosionFX.CachedTransform.position = _cachedTransform.position;
-                    ExplosionFX.Activate();
+                    PoolObject explosionFX = ShipManager.Instance.Explosions.Get();
+                    explosionFX.CachedTransform.position = _cachedTransform.position;
+                    explosionFX.Activate();
                     ShipManager.Instance.RaiseOnPlayerShipDamagedEvent(_damage);
                 }
                 else
@@ -144,9 +144,9 @@ namespace Client.LocalLogics.BattleScene
                 if (Physics.CheckSphere(_cachedTransform.position, ExplosionRadius, Layers.ShipMask)
                     && !ShipManager.Instance.IsEnemyEvaded())
                 {
-                    PoolObject ExplosionFX = ShipManager.Instance.Explosions.Get();
-                    ExplosionFX.CachedTransform.position = _cachedTransform.position;
-                    ExplosionFX.Activate();
+                    PoolObject explosionFX = ShipManager.Instance.Explosions.Get();
+                    explosionFX.CachedTransform.position = _cachedTransform.position;
+                    explosionFX.Activate();
                     ShipManager.Instance.RaiseOnEnemyShipDamagedEvent(_damage);
                 }
                 else
