@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 namespace Tests {
-    /// <summary>The main menu: sign-in, continue, languages, quit and log out (jobs 1 to 5, 15) and the rules they rest on.</summary>
+    /// <summary>The main menu: sign-in, continue, languages, quit and log out, and the rules they rest on.</summary>
     public class MenuTests : GameTest {
         /// <summary>The settings as stored in PlayerPrefs.</summary>
         static PlayerManager.PlayerSettings SavedSettings () {

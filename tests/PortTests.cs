@@ -16,7 +16,7 @@ using Xunit;
 using Items = Client.Common.IapManager.IapItems;
 
 namespace Tests {
-    /// <summary>The port and its menus (jobs 6, 7, 9 to 14) and the rules they rest on.</summary>
+    /// <summary>The port and its menus and the rules they rest on.</summary>
     public class PortTests : GameTest {
         /// <summary>A restart of the game, then Continue with the saved account; before is done on the main menu.</summary>
         void ContinueToPort (Action before = null) {

@@ -5,7 +5,7 @@ using LeopotamGroup.Notifications;
 using Xunit;
 
 namespace Tests {
-    /// <summary>Job 8, the shop, and the rules it rests on.</summary>
+    /// <summary>The shop, and the rules it rests on.</summary>
     public class ShopTests : GameTest {
         /// <summary>A new player plays the tutorial (battle left by Exit) and opens the shop from it: level 1, 120 money, 5 gems.</summary>
         void QuickPlayToShop () {
